@@ -1,0 +1,20 @@
+using AdonisUI;
+using ScottPlot.Drawing.Colormaps;
+using System.Collections.Generic;
+using CalistoView.ViewModels;
+
+namespace CalistoView
+{
+    public class PlotModel
+    {
+        public PlotModel()
+        {
+            // Series starts as an empty list, never null, so callers can add lines without
+            // checking first.
+            Series = new List<IDLineSeries>();
+        }
+
+        public string Title { get; set; }
+        public List<IDLineSeries> Series { get; set; }
+    }
+}
