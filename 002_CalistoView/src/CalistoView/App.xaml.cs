@@ -1,6 +1,5 @@
 using Serilog;
 using System.Windows;
-using Calisto.Logging;
 
 namespace CalistoView
 {

@@ -1,5 +1,4 @@
 using AdonisUI;
-using CalistoView.ViewModels;
 
 namespace CalistoView
 {
@@ -25,7 +24,8 @@ namespace CalistoView
         X3,
         NoAlarm,
         NoAnalysisNeeded,
-        NotApplicable
+        NotApplicable,
+        NoDiagnostic
     }
 
     //Duval methods

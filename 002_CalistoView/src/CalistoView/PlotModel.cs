@@ -1,7 +1,5 @@
 using AdonisUI;
-using ScottPlot.Drawing.Colormaps;
 using System.Collections.Generic;
-using CalistoView.ViewModels;
 
 namespace CalistoView
 {

@@ -14,7 +14,7 @@ namespace CalistoView.Monitors
         /// <summary>
         /// Calisto connection
         /// </summary>
-        private CalistoConnector _calisto;
+        private ValratoConnector _calisto;
 
         private string _ip;
         private int _port;
@@ -33,7 +33,7 @@ namespace CalistoView.Monitors
 
             // The connector is built once per instance; Connect later uses the address and options
             // stored here.
-            _calisto = new CalistoConnector(new ProtocolFactory(), new ServerTime());
+            _calisto = new ValratoConnector(new ProtocolFactory(), new ServerTime());
         }
 
         /// <summary>
