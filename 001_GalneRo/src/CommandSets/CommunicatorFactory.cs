@@ -9,7 +9,7 @@ namespace GalneRo.CommandSets
         {
             // The name must resolve through Type.GetType, so a type outside the calling or core
             // assembly needs its assembly-qualified name.
-            return (IMonitorCommunicator)Activator.CreateInstance(Type.GetType(classType));
+            return (IMonitorCommunicator)Activator.CreateInstance(Type.GetType(classType, true));
         }
         /// <summary>
         /// Versions below the floor for each generation throw NotSupportedException rather than
