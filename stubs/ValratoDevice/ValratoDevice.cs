@@ -26,6 +26,7 @@ namespace ValratoDevice
         private readonly DateTime[] dates;
         private readonly TcpListener tcp;
         private readonly UdpClient udp;
+        private volatile bool disposed;
 
         /// <summary>
         /// Starts serving at once; port 0 takes a free port, which Port then gives.
@@ -191,7 +192,6 @@ namespace ValratoDevice
             }
         }
 
-        private volatile bool disposed;
 
         public void Dispose()
         {

@@ -30,25 +30,37 @@ namespace GalneRo.Tests
             Assert.False(new ValratoConnector(new ProtocolFactory(), new ServerTime()).Connect("127.0.0.1", port, connType, true));
         }
 
+        /// <summary>
+        /// A test's own monitor: takes one TCP connection and answers each request line with the
+        /// next reply, its CRC off by crcOffset.
+        /// </summary>
+        private static async Task Answer(TcpListener listener, int crcOffset, params string[] replies)
+        {
+            using (var client = await listener.AcceptTcpClientAsync())
+            using (var stream = client.GetStream())
+            {
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                foreach (var body in replies)
+                {
+                    await reader.ReadLineAsync();
+                    var bytes = Encoding.ASCII.GetBytes($"{body}crc:{(MonitorUtility.CalculateCRC(body) + crcOffset) & 0xffff}\r\n");
+                    await stream.WriteAsync(bytes, 0, bytes.Length);
+                }
+            }
+        }
+
+        private static bool Connect(TcpListener listener)
+            => new ValratoConnector(new ProtocolFactory(), new ServerTime()).Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 0, true);
+
         [Fact]
         public async Task Connect_ReplyWithWrongCrc_GivesFalse()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var reply = Task.Run(() =>
-            {
-                using (var client = listener.AcceptTcpClient())
-                using (var stream = client.GetStream())
-                {
-                    new StreamReader(stream, Encoding.ASCII).ReadLine();
-                    var body = "#/00/VERS;2.85;";
-                    var bytes = Encoding.ASCII.GetBytes($"{body}crc:{(MonitorUtility.CalculateCRC(body) + 1) & 0xffff}\r\n");
-                    stream.Write(bytes, 0, bytes.Length);
-                }
-            });
+            var device = Answer(listener, 1, "#/00/VERS;2.85;");
 
-            Assert.False(new ValratoConnector(new ProtocolFactory(), new ServerTime()).Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 0, true));
-            await reply;
+            Assert.False(Connect(listener));
+            await device;
             listener.Stop();
         }
 
@@ -90,22 +102,9 @@ namespace GalneRo.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var device = Task.Run(() =>
-            {
-                using (var client = listener.AcceptTcpClient())
-                using (var stream = client.GetStream())
-                {
-                    var reader = new StreamReader(stream, Encoding.ASCII);
-                    foreach (var body in new[] { "#/00/VERS;2.62a;", "#/00/STS;DATE:2026/12/13;TIME:10:00:00;MDL:VALRATO;SN:1;" })
-                    {
-                        reader.ReadLine();
-                        var bytes = Encoding.ASCII.GetBytes($"{body}crc:{MonitorUtility.CalculateCRC(body)}\r\n");
-                        stream.Write(bytes, 0, bytes.Length);
-                    }
-                }
-            });
+            var device = Answer(listener, 0, "#/00/VERS;2.62a;", "#/00/STS;DATE:2026/12/13;TIME:10:00:00;MDL:VALRATO;SN:1;");
 
-            Assert.Throws<NotSupportedException>(() => new ValratoConnector(new ProtocolFactory(), new ServerTime()).Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 0, true));
+            Assert.Throws<NotSupportedException>(() => Connect(listener));
             await device;
             listener.Stop();
         }
