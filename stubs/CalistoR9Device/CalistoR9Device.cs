@@ -71,7 +71,7 @@ namespace CalistoR9Device
 
         private void LoadReadings()
         {
-            var lines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "readings.csv")).Where(l => l.Length > 0).ToArray();
+            var lines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "readings.csv")).Where(l => l.Length > 0 && !l.StartsWith("#")).ToArray();
             var keys = lines[0].Split(',');
             var rows = lines.Skip(1).Select(l => l.Split(',')).ToArray();
 

@@ -34,7 +34,7 @@ namespace ValratoDevice
         public ValratoDevice(int port, bool newGen)
         {
             this.newGen = newGen;
-            var lines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "samples.csv")).Where(l => l.Length > 0).ToArray();
+            var lines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "samples.csv")).Where(l => l.Length > 0 && !l.StartsWith("#")).ToArray();
             columns = lines[0].Split(',');
             rows = lines.Skip(1).Select(l => l.Split(',')).ToArray();
 
