@@ -1343,6 +1343,9 @@ namespace CalistoView
             AddDataToSeries(sample.SampledDate, sample.CO2, CO2);
             AddDataToSeries(sample.SampledDate, sample.Water, Water);
             AddDataToSeries(sample.SampledDate, sample.SF6, SF6);
+            AddDataToSeries(sample.SampledDate, sample.TDG, TDG);
+            AddDataToSeries(sample.SampledDate, sample.TDCG, TDCG);
+            AddDataToSeries(sample.SampledDate, sample.THCG, THCG);
 
             AddDataToSeries(sample.SampledDate, sample.Load, Load);
             AddDataToSeries(sample.SampledDate, sample.RelativeSaturation, RS);
