@@ -57,7 +57,7 @@ namespace AdonisUI.Controls
         protected override void OnContentChanged(object oldContent, object newContent)
         {
             base.OnContentChanged(oldContent, newContent);
-            if (newContent is UIElement element && TitleBarContent is UIElement bar && !(newContent is System.Windows.Controls.DockPanel))
+            if (newContent is UIElement element && TitleBarContent is FrameworkElement bar && bar.Parent == null)
             {
                 var dock = new System.Windows.Controls.DockPanel();
                 System.Windows.Controls.DockPanel.SetDock(bar, System.Windows.Controls.Dock.Top);
