@@ -133,6 +133,9 @@ namespace CalistoR9Device
             }
         }
 
+        /// Blocks until the host is told to stop, as Ctrl+C and a termination signal do.
+        public void WaitForShutdown() => app.Lifetime.ApplicationStopping.WaitHandle.WaitOne();
+
         public void Dispose()
         {
             app.StopAsync().GetAwaiter().GetResult();

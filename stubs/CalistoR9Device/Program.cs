@@ -1,7 +1,6 @@
 // Runs the CR9 monitor stand-in:
 // dotnet run --project stubs/CalistoR9Device -- [--port N] [--user U] [--password P]
 using System;
-using System.Threading;
 
 string Option(string name, string fallback)
 {
@@ -19,5 +18,5 @@ var user = Option("--user", "1000");
 var password = Option("--password", "cr9");
 using var device = new CalistoR9Device.CalistoR9Device(port, user, password);
 Console.WriteLine($"CR9 monitor {device.SerialNumber} on https://127.0.0.1:{device.Port}, user {user}, password {password}. Ctrl+C stops it.");
-Thread.Sleep(Timeout.Infinite);
+device.WaitForShutdown();
 return 0;
