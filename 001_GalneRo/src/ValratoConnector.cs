@@ -8,7 +8,7 @@ namespace GalneRo
 
     /// <summary>
     /// Holds one protocol client and one communicator across calls; the communicator is picked once
-    /// from the firmware reply and reused until Dispose clears it.
+    /// from the firmware reply and reused until Dispose or a new client clears it.
     /// </summary>
     public class ValratoConnector
     {
@@ -33,27 +33,31 @@ namespace GalneRo
         {
             this.ignoreclockDrifting = ignoreclockDrifting;
 
-            // A new client is built only when the endpoint or transport changes, so repeated calls
-            // to the same device reuse the open connection.
+            // A new client is built only when the endpoint or transport changes, or after
+            // Disconnect, so repeated calls to the same device reuse the open connection.
             if (client == null || client.IP != ip || client.Port != port || client.ConnectionType != connType)
             {
+                client?.Dispose();
                 client = protoFactory.CreateProtocolClient(ip, port, connType);
+                communicator = null;
             }
 
-            // Once a communicator exists no detection runs again, so a reconnect never refreshes
-            // monitorInfo or its time adjustment.
+            // While a communicator exists no detection runs again, so a repeated Connect to the
+            // open device never refreshes monitorInfo or its time adjustment.
             return communicator != null || ConnectToOldGenMonitor();
         }
 
         /// <summary>
         /// Skips firmware detection and builds the communicator from a type name; monitorInfo stays
-        /// unset, so the sample methods need it from an earlier Connect.
+        /// as an earlier Connect left it, and without one no time adjustment is applied.
         /// </summary>
         public bool ConnectDirectly(string ip, int port, int connType, string classType)
         {
             if (client == null || client.IP != ip || client.Port != port || client.ConnectionType != connType)
             {
+                client?.Dispose();
                 client = protoFactory.CreateProtocolClient(ip, port, connType);
+                communicator = null;
             }
 
             if (communicator == null)
@@ -102,7 +106,7 @@ namespace GalneRo
                     sample.Index = nextIdx;
                     // Device timestamps are shifted by TimeAdjustment to match server time before
                     // the sample is handed back.
-                    sample.SampledDate = sample.SampledDate.Add(monitorInfo.TimeAdjustment);
+                    sample.SampledDate = sample.SampledDate.Add(monitorInfo?.TimeAdjustment ?? System.TimeSpan.Zero);
                     return true;
                 }
                 return false;
@@ -128,7 +132,7 @@ namespace GalneRo
                 //ignore 15 minutes of the datasample to make sure we have no overlaping...
                 //however then if data sampled has a different store time its okay, data will not be transmited
                 //may have slight delay up to 15 minutes in the data transmited
-                dt = dt.Subtract(monitorInfo.TimeAdjustment).AddMinutes(15);
+                dt = dt.Subtract(monitorInfo?.TimeAdjustment ?? System.TimeSpan.Zero).AddMinutes(15);
 
                 // GetNextIndex uses -2 to mean end of databank; any failure returns false instead.
                 int nextIdx;
@@ -146,7 +150,7 @@ namespace GalneRo
                         if (ignoreCheckEndDatabank || sample.SampledDate > dt)
                         {
                             sample.Index = nextIdx;
-                            sample.SampledDate = sample.SampledDate.Add(monitorInfo.TimeAdjustment);
+                            sample.SampledDate = sample.SampledDate.Add(monitorInfo?.TimeAdjustment ?? System.TimeSpan.Zero);
                         }
                         else
                         {
@@ -164,7 +168,8 @@ namespace GalneRo
         }
 
         /// <summary>
-        /// Always reports true; a failing Close is only logged.
+        /// Always reports true; a failing Close is only logged. The closed client is dropped, so the
+        /// next Connect opens a new one.
         /// </summary>
         public bool Disconnect()
         {
@@ -180,6 +185,7 @@ namespace GalneRo
             {
                 Log.Error(ex, "An error occurred during the disconnection.");
             }
+            client = null;
 
             return true;
         }

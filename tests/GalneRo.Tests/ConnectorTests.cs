@@ -136,6 +136,12 @@ namespace GalneRo.Tests
             Assert.True(connector.GetSampleBefore(3, out var sample));
             Assert.Equal(14, sample.H2);
 
+            // A fresh connector has no monitor info, so its samples keep the device's time.
+            var fresh = new ValratoConnector(new ProtocolFactory(), new ServerTime());
+            Assert.True(fresh.ConnectDirectly("127.0.0.1", device.Port, 0, communicator));
+            Assert.True(fresh.GetSampleBefore(3, out sample));
+            Assert.Equal(device.SampleDates[1], sample.SampledDate);
+
             Assert.False(new ValratoConnector(new ProtocolFactory(), new ServerTime())
                 .ConnectDirectly("127.0.0.1", device.Port, 0, "GalneRo.CommandSets.NoSuchCommunicator"));
         }
@@ -147,11 +153,26 @@ namespace GalneRo.Tests
 
             Assert.True(connector.Disconnect());
             Assert.False(connector.GetSampleBefore(3, out _));
+            Assert.True(connector.Connect("127.0.0.1", device.Port, 0, true));
+            Assert.True(connector.GetSampleBefore(3, out var sample));
 
             connector.Dispose();
             Assert.True(connector.Connect("127.0.0.1", device.Port, 0, true));
-            Assert.True(connector.GetSampleBefore(3, out var sample));
+            Assert.True(connector.GetSampleBefore(3, out sample));
             Assert.Equal(2, sample.Index);
+        }
+
+        [Fact]
+        public void Connect_ToAnotherMonitor_DetectsItAgain()
+        {
+            using (var newGen = new ValratoDevice.ValratoDevice(0, true))
+            {
+                var connector = Connect(device, 0);
+                Assert.True(connector.Connect("127.0.0.1", newGen.Port, 0, true));
+
+                Assert.Equal("VRM-2001", connector.GetMonitorInfo().SerialNumber);
+                Assert.Equal(typeof(NewGenMonitorCommunicator_1_81).FullName, connector.GetMonitorInfo().CommunicatorClass);
+            }
         }
     }
 }

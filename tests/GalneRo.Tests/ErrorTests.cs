@@ -32,9 +32,10 @@ namespace GalneRo.Tests
 
         /// <summary>
         /// A test's own monitor: takes one TCP connection and answers each request line with the
-        /// next reply, its CRC off by crcOffset.
+        /// next reply, its CRC off by crcOffset or left out when that is null. The CRC part comes
+        /// as a later segment.
         /// </summary>
-        private static async Task Answer(TcpListener listener, int crcOffset, params string[] replies)
+        private static async Task Answer(TcpListener listener, int? crcOffset, params string[] replies)
         {
             using (var client = await listener.AcceptTcpClientAsync())
             using (var stream = client.GetStream())
@@ -43,7 +44,10 @@ namespace GalneRo.Tests
                 foreach (var body in replies)
                 {
                     await reader.ReadLineAsync();
-                    var bytes = Encoding.ASCII.GetBytes($"{body}crc:{(MonitorUtility.CalculateCRC(body) + crcOffset) & 0xffff}\r\n");
+                    var bytes = Encoding.ASCII.GetBytes(body);
+                    await stream.WriteAsync(bytes, 0, bytes.Length);
+                    await Task.Delay(100);
+                    bytes = Encoding.ASCII.GetBytes(crcOffset == null ? "\r\n" : $"crc:{(MonitorUtility.CalculateCRC(body) + crcOffset) & 0xffff}\r\n");
                     await stream.WriteAsync(bytes, 0, bytes.Length);
                 }
             }
@@ -52,16 +56,49 @@ namespace GalneRo.Tests
         private static bool Connect(TcpListener listener)
             => new ValratoConnector(new ProtocolFactory(), new ServerTime()).Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 0, true);
 
-        [Fact]
-        public async Task Connect_ReplyWithWrongCrc_GivesFalse()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(null)]
+        public async Task Connect_ReplyWithWrongOrNoCrc_GivesFalse(int? crcOffset)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var device = Answer(listener, 1, "#/00/VERS;2.85;");
+            var device = Answer(listener, crcOffset, "#/00/VERS;2.85;");
 
             Assert.False(Connect(listener));
             await device;
             listener.Stop();
+        }
+
+        [Fact]
+        public async Task Connect_ReplySplitOverSegments_IsReadWhole()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var device = Answer(listener, 0, "#/00/VERS;2.85;", "#/00/STS;DATE:2026/12/13;TIME:10:00:00;MDL:VALRATO;SN:1;");
+
+            Assert.True(Connect(listener));
+            await device;
+            listener.Stop();
+        }
+
+        [Fact]
+        public async Task UdpReplyWithoutCrc_GivesFalse()
+        {
+            using (var monitor = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (var client = new UdpProtocolClient(IPAddress.Loopback, ((IPEndPoint)monitor.Client.LocalEndPoint).Port))
+            {
+                var device = Task.Run(async () =>
+                {
+                    var request = await monitor.ReceiveAsync();
+                    var bytes = Encoding.ASCII.GetBytes("#/00/VERS;#01;\r\n");
+                    await monitor.SendAsync(bytes, bytes.Length, request.RemoteEndPoint);
+                });
+
+                Assert.False(client.SendCommand("#/00/VERS\r\n", out _, out var error));
+                Assert.NotNull(error);
+                await device;
+            }
         }
 
         [Fact]
@@ -75,6 +112,7 @@ namespace GalneRo.Tests
         [Theory]
         [InlineData(false, "2.83", typeof(OldGenMonitorCommunicator_2_83))]
         [InlineData(false, "2.90b", typeof(OldGenMonitorCommunicator_2_83))]
+        [InlineData(false, "2.85a", typeof(OldGenMonitorCommunicator_2_83))]
         [InlineData(false, "2.83.1b_LOCK", typeof(OldGenMonitorCommunicator_2_83))]
         [InlineData(false, "3", typeof(OldGenMonitorCommunicator_2_83))]
         [InlineData(false, "2.62a", null)]

@@ -41,13 +41,16 @@ namespace GalneRo.CommandSets
                         else
                         {
                             // 2.61b_LOCK or 2.62a
+                            // A failed parse leaves 0 in minor, so it is unset again for the
+                            // fallback below, which reads "85" out of "85a".
+                            minor = -1;
                             int length = minorsub.IndexOf('.');
                             // A second dot ends the minor part: "61.5b_LOCK" gives 61.
                             if(length > 0)
                             {
                                 // _LOCK
                                 minorsub = minorsub.Substring(0, length);
-                                int.TryParse(minorsub, out minor);
+                                if (!int.TryParse(minorsub, out minor)) minor = -1;
                             }
                             else
                             {
@@ -57,7 +60,7 @@ namespace GalneRo.CommandSets
                                 if (length > 0)
                                 {
                                     minorsub = minorsub.Substring(0, length);
-                                    int.TryParse(minorsub, out minor);
+                                    if (!int.TryParse(minorsub, out minor)) minor = -1;
                                 }
                             }
 

@@ -61,13 +61,12 @@ namespace GalneRo.CommandSets
                 MonitorInfo info = new MonitorInfo();
                 info.Model = "Base";
                 int start = 0;
-                // Splits on ';'. The last pair is cut one character short when the reply has no
-                // trailing ';'.
+                // Splits on ';'. Without a trailing ';' the last pair runs to the end of the reply.
                 for (int i = 0; i < param.Length; i++)
                 {
                     if(param[i] == ';' || i == param.Length - 1)
                     {
-                        var pair = param.Substring(start, i - start);
+                        var pair = param.Substring(start, (param[i] == ';' ? i : i + 1) - start);
 
                         if (string.Compare(pair, 0, "DATE:", 0, 5) == 0)
                         {
@@ -246,6 +245,11 @@ namespace GalneRo.CommandSets
             // Expects "crc:" and then a decimal value plus two trailing characters, which are
             // dropped by the -6.
             int start = response.IndexOf("crc:");
+            if (start < 0)
+            {
+                crclessReply = null;
+                return false;
+            }
             // The checksum covers only the text before "crc:".
             crclessReply = response.Substring(0, start);
 

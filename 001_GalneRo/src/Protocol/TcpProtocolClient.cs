@@ -101,24 +101,25 @@ namespace GalneRo.Protocol
                 {
                     byte[] localBuff = new byte[1024];
                     int count = 0;
-                    // Reads until no bytes are waiting; a reply split over packets that arrive
-                    // late can be cut short and then fail the CRC check.
+                    // Reads until the reply's closing "\r\n" is in and no bytes are waiting, so a
+                    // reply split over packets that arrive late is read whole; a closed connection
+                    // ends the loop.
                     do
                     {
                         
                         count = stream.Read(localBuff, 0, localBuff.Length);
                         response += System.Text.Encoding.ASCII.GetString(localBuff, 0, count);
-                    } while (stream.DataAvailable);
+                    } while (count > 0 && (stream.DataAvailable || !response.EndsWith("\r\n")));
                 }
                 // Replies end in "crc:<decimal>" plus two trailing characters (length - (idx +
                 // 6)); for "OK;crc:1234\r\n", idx is 3 and the digits are taken from 7 to 10.
                 int crcIdx = response.IndexOf("crc:");
 
                 // A missing marker gives -1, so Substring throws ArgumentOutOfRangeException; that
-                // type is not caught here and reaches the caller.
+                // is caught below and reported as false.
                 string receivedStr = response.Substring(0, crcIdx);
                 // A value that is not a number or is above 65535 throws FormatException or
-                // OverflowException, which this method also does not catch.
+                // OverflowException, which are reported the same way.
                 ushort receivedCrc = Convert.ToUInt16(response.Substring(crcIdx + 4, response.Length - (crcIdx + 6)));
 
                 var crc = CalculateCRC(receivedStr);
@@ -157,6 +158,11 @@ namespace GalneRo.Protocol
             {
                 error = ioEx.Message;
                 Log.Error(ioEx, $"A IO error occurred on the communication stream with Valrato (IP: {this.ipAddr}, Port: {this.Port}).");
+            }
+            catch (Exception crcEx) when (crcEx is ArgumentOutOfRangeException || crcEx is FormatException || crcEx is OverflowException)
+            {
+                error = crcEx.Message;
+                Log.Error(crcEx, $"The reply from Valrato (IP: {this.ipAddr}, Port: {this.Port}) has no valid crc: {response}");
             }
             response = null;
             return false;

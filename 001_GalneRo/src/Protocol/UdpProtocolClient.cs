@@ -98,7 +98,8 @@ namespace GalneRo.Protocol
 
                     response = System.Text.Encoding.ASCII.GetString(rxBuff, 0, rxBuff.Length);
                     // Same "crc:<decimal>" plus two trailing characters layout as TCP; a missing
-                    // marker throws an exception that is not caught here.
+                    // marker or a bad value throws an exception that is caught below and reported
+                    // as false.
                     int crcIdx = response.IndexOf("crc:");
 
                     string receivedStr = response.Substring(0, crcIdx);
@@ -149,6 +150,11 @@ namespace GalneRo.Protocol
             {
                 error = ioEx.Message;
                 Log.Error(ioEx, $"A IO error occurred on the communication stream with Valrato (IP: {this.ipAddr}, Port: {this.Port}).");
+            }
+            catch (Exception crcEx) when (crcEx is ArgumentOutOfRangeException || crcEx is FormatException || crcEx is OverflowException)
+            {
+                error = crcEx.Message;
+                Log.Error(crcEx, $"The reply from Valrato (IP: {this.ipAddr}, Port: {this.Port}) has no valid crc: {response}");
             }
             response = null;
             return false;
