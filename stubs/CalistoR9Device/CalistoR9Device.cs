@@ -36,8 +36,9 @@ namespace CalistoR9Device
         /// <summary>
         /// Starts serving HTTPS on 127.0.0.1 at once; port 0 takes a free port, which Port then gives.
         /// </summary>
-        public CalistoR9Device(int port, string user, string password)
+        public CalistoR9Device(int port, string user, string password, string serialNumber = "CR9-0042")
         {
+            SerialNumber = serialNumber;
             this.user = user;
             this.password = password;
             LoadReadings();
@@ -60,7 +61,7 @@ namespace CalistoR9Device
 
         public int Port { get; }
 
-        public string SerialNumber => "CR9-0042";
+        public string SerialNumber { get; }
 
         public string Model => "CR9";
 

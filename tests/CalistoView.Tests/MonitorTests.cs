@@ -111,9 +111,9 @@ namespace CalistoView.Tests
             }
         }
 
-        private static string ConnectionString(int port, string password) =>
+        private static string ConnectionString(string password, params int[] ports) =>
             "<?xml version=\"1.0\" encoding=\"utf-8\" ?><ConnectionString>" +
-            $"<Device fn=\"Main\" url=\"https://127.0.0.1:{port}\" user=\"1000\" password=\"{SecurityElement.Escape(password)}\" />" +
+            string.Concat(ports.Select(port => $"<Device fn=\"Main\" url=\"https://127.0.0.1:{port}\" user=\"1000\" password=\"{SecurityElement.Escape(password)}\" />")) +
             "</ConnectionString>";
 
         [Fact]
@@ -122,7 +122,7 @@ namespace CalistoView.Tests
             using (var device = new CalistoR9Device.CalistoR9Device(0, "1000", "s&cret"))
             {
                 var guid = Guid.NewGuid();
-                using (var connector = new CalistoR9ConnectorExtended(ConnectionString(device.Port, "s&cret"), "p", "s"))
+                using (var connector = new CalistoR9ConnectorExtended(ConnectionString("s&cret", device.Port), "p", "s"))
                 {
                     connector.Open();
                     var instrument = Assert.Single(connector.GetInstrumentsInfo(guid, "Station", "CR9"));
@@ -136,11 +136,27 @@ namespace CalistoView.Tests
                     Assert.Throws<Exception>(() => connector.GetSample("CR9-9999", DateTime.UtcNow, out _));
                 }
 
-                using (var refused = new CalistoR9ConnectorExtended(ConnectionString(device.Port, "wrong"), "p", "s"))
+                using (var refused = new CalistoR9ConnectorExtended(ConnectionString("wrong", device.Port), "p", "s"))
                 {
                     refused.Open();
                     Assert.Empty(refused.GetInstrumentsInfo(guid, "Station", "CR9"));
                 }
+            }
+        }
+
+        [Fact]
+        public void CR9Connector_GivesEachInstrumentItsOwnReadings()
+        {
+            using (var first = new CalistoR9Device.CalistoR9Device(0, "1000", "secret"))
+            using (var second = new CalistoR9Device.CalistoR9Device(0, "1000", "secret", "CR9-0043"))
+            using (var connector = new CalistoR9ConnectorExtended(ConnectionString("secret", first.Port, second.Port), "p", "s"))
+            {
+                connector.Open();
+                Assert.NotNull(connector.GetSample("CR9-0042", (DateTime)first.AllReadings[3]["date_time"], out _));
+
+                var sample = connector.GetSample("CR9-0043", (DateTime)second.AllReadings[150]["date_time"], out var isGood);
+                Assert.True(isGood);
+                Assert.Equal(second.AllReadings[150]["date_time"], sample.SampledDate);
             }
         }
     }

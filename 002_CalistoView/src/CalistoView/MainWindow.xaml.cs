@@ -442,6 +442,12 @@ namespace CalistoView
 
         private void OnConnect(object sender, RoutedEventArgs e)
         {
+            // A connection attempt still running keeps its worker; a second click is ignored.
+            if (worker != null)
+            {
+                return;
+            }
+
             if (calisto != null)
             {
                 calisto.Disconnect();
@@ -768,8 +774,8 @@ namespace CalistoView
                                 // still moves to their date, which ends the loop.
                                 if (sample.SampledDate > start)
                                 {
-                                    this.samples.Add(sample);
-                                    sampleView.Dispatcher.BeginInvoke(new Action(() => AddItem(sample)));
+                                    // The list is added to on the UI thread, which alone reads it.
+                                    sampleView.Dispatcher.BeginInvoke(new Action(() => { this.samples.Add(sample); AddItem(sample); }));
                                 }
                                 current = sample.SampledDate;
                             }
@@ -985,9 +991,15 @@ namespace CalistoView
 
 
             // Fault texts already shown are translated again from their stored fault types, so
-            // changing the language updates them.
+            // changing the language updates them. Samples below every gas limit have no fault
+            // types, so their texts are set again as CalculateDiagnostic sets them.
             foreach (var sample in samples)
             {
+                if (!(sample.H2 >= 50 || sample.CH4 >= 38 || sample.C2H2 >= 3 || sample.C2H4 >= 38 || sample.C2H6 >= 38 || sample.CO >= 350 || sample.CO2 >= 3500))
+                {
+                    CalculateDiagnostic(sample);
+                    continue;
+                }
                 sample.KeyGasFault = GetString(sample.KeyGasFaultType.ToString(), "Missing Resource");
                 sample.DoernenburgFault = GetString(sample.DoernenburgFaultType.ToString(), "Missing Resource");
                 sample.RogersGasRatiosFault = GetString(sample.RogersGasRatiosFaultType.ToString(), "Missing Resource");
@@ -1093,8 +1105,8 @@ namespace CalistoView
             }
         }
         /// <summary>
-        /// Runs on the UI thread. The sample is already in the samples list from the worker; here
-        /// it is diagnosed, listed and plotted.
+        /// Runs on the UI thread. The sample is already in the samples list; here it is diagnosed,
+        /// listed and plotted.
         /// </summary>
         private void AddItem(Sample sample)
         {

@@ -24,6 +24,11 @@ namespace CalistoView.Monitors
         private Queue<IDictionary<string, object>> _sampleQueue;
 
         /// <summary>
+        /// The instrument whose readings are queued.
+        /// </summary>
+        private string _queueInstrument;
+
+        /// <summary>
         /// Constructor
         /// </summary>
        public CalistoR9ConnectorExtended(string connectionString, string password, string salt)
@@ -66,12 +71,13 @@ namespace CalistoView.Monitors
 
             if (_monitors.TryGetValue(instrumentName, out var monitorInfo))
             {
-                // The queue is refilled only once it is empty, so startDate matters only on a
-                // refill; later calls return the queued rows in order whatever startDate they
-                // pass.
-                if (!_sampleQueue.Any())
+                // The queue is refilled only once it is empty or holds another instrument's rows,
+                // so startDate matters only on a refill; later calls return the queued rows in
+                // order whatever startDate they pass.
+                if (!_sampleQueue.Any() || _queueInstrument != instrumentName)
                 {
                     _sampleQueue = GetReadingData(monitorInfo.Url, monitorInfo.Token, startDate);
+                    _queueInstrument = instrumentName;
                 }
 
                 if(_sampleQueue.Any())

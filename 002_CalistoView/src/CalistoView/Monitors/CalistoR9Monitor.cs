@@ -69,8 +69,9 @@ namespace CalistoView.Monitors
             }
             else
             {
-                // On failure _calisto is left null, so the other methods must not be called until
-                // Connect succeeds.
+                // On failure _calisto is closed and left null, so the other methods must not be
+                // called until Connect succeeds.
+                _calisto.Close();
                 _calisto = null;
                 return false;
             }
