@@ -216,22 +216,22 @@ namespace GalneRo
             {
                 Log.Error($"Sending the firmware command to old monitor. Response: {response}");
                 
-                var fwver = GetFirmwareVersion(response, newGenDevice, out var error1);
-                Log.Error($"Old Firmware = {fwver} - Error Code: {error1}");
-                if (error1 == MonitorError.UnrecognizedCommand)
+                var fwver = GetFirmwareVersion(response, newGenDevice, out var monitorError);
+                Log.Error($"Old Firmware = {fwver} - Error Code: {monitorError}");
+                if (monitorError == MonitorError.UnrecognizedCommand)
                 {
                     return ConnectToNewGenMonitor();
                 }
 
-                if (error1 == MonitorError.None)
+                if (monitorError == MonitorError.None)
                 {
                     cmd = CreateStatusCommand(newGenDevice);
                     if (client.SendCommand(cmd, out response, out error))
                     {
                         // Device time is compared with server time here, with ignoreclockDrifting
                         // passed through; the result sets monitorInfo, including TimeAdjustment.
-                        monitorInfo = MonitorUtility.GetMonitorInfo(client, response, serverTime.GetServerTime(), newGenDevice, ignoreclockDrifting, out error1);
-                        if (error1 == MonitorError.None)
+                        monitorInfo = MonitorUtility.GetMonitorInfo(client, response, serverTime.GetServerTime(), newGenDevice, ignoreclockDrifting, out monitorError);
+                        if (monitorError == MonitorError.None)
                         {
                             communicator = CommunicatorFactory.CreateCommunicator(newGenDevice, fwver, monitorInfo.Model);
                             // The chosen class name is recorded so a later ConnectDirectly can
@@ -240,12 +240,12 @@ namespace GalneRo
                             monitorInfo.Connector = this;
                             return true;
                         }
-                        Log.Error(GetErrorMessage(error1));
+                        Log.Error(GetErrorMessage(monitorError));
                         return false;
                     }
                     return false;
                 }
-                Log.Error(GetErrorMessage(error1));
+                Log.Error(GetErrorMessage(monitorError));
                 return false;
             }
             return false;
@@ -261,27 +261,27 @@ namespace GalneRo
             if (client.SendCommand(cmd, out var response, out var error))
             {
                 Log.Error($"Sending the firmware command to new monitor. Response: {response}");
-                var fwver = GetFirmwareVersion(response, newgenDevice, out var error1);
-                Log.Error($"New Firmware = {fwver} - Error Code: {error1}");
-                if (error1 == MonitorError.None)
+                var fwver = GetFirmwareVersion(response, newgenDevice, out var monitorError);
+                Log.Error($"New Firmware = {fwver} - Error Code: {monitorError}");
+                if (monitorError == MonitorError.None)
                 {
                     cmd = CreateStatusCommand(newgenDevice);
                     if (client.SendCommand(cmd, out response, out error))
                     {
-                        monitorInfo = MonitorUtility.GetMonitorInfo(client, response, serverTime.GetServerTime(), newgenDevice, ignoreclockDrifting, out error1);
-                        if (error1 == MonitorError.None)
+                        monitorInfo = MonitorUtility.GetMonitorInfo(client, response, serverTime.GetServerTime(), newgenDevice, ignoreclockDrifting, out monitorError);
+                        if (monitorError == MonitorError.None)
                         {
                             communicator = CommunicatorFactory.CreateCommunicator(newgenDevice, fwver, monitorInfo.Model);
                             monitorInfo.CommunicatorClass = communicator.GetType().FullName;
                             monitorInfo.Connector = this;
                             return true;
                         }
-                        Log.Error(GetErrorMessage(error1));
+                        Log.Error(GetErrorMessage(monitorError));
                         return false;
                     }
                     return false;
                 }
-                Log.Error(GetErrorMessage(error1));
+                Log.Error(GetErrorMessage(monitorError));
                 return false;
             }
             return false;

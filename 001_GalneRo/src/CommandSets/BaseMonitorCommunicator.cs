@@ -127,7 +127,7 @@ namespace GalneRo.CommandSets
 
                 var count = 0;
                 var mark = 0;
-                var comNumb = 0;
+                var column = 0;
                 var charArray = reply.ToCharArray();
 
                 while (count < charArray.Length)
@@ -137,8 +137,8 @@ namespace GalneRo.CommandSets
                     {
                         header = reply.Substring(mark, count - mark);
                         mark = count + 1;
-                        HeaderIndexes.Add(header, comNumb);
-                        comNumb++;
+                        HeaderIndexes.Add(header, column);
+                        column++;
                     }
                     count++;
                     // A trailing name with no final ';' is still added; a reply ending in ';' adds
@@ -146,7 +146,7 @@ namespace GalneRo.CommandSets
                     if (count == charArray.Length && charArray[count-1] != ';')//last character is not ; extract value
                     {
                         header = reply.Substring(mark, count - mark);
-                        HeaderIndexes.Add(header, comNumb);
+                        HeaderIndexes.Add(header, column);
                     }
                 }
             }
@@ -302,33 +302,33 @@ namespace GalneRo.CommandSets
         /// value and notes TOR, anything else keeps it with no note. An "INIT" value or a missing
         /// column gives null.
         /// </summary>
-        protected double? GetValue(List<string> values, string headerValue, string headerVal, MonitorSample sample, Func<double, double> additionalTreatment = null)
+        protected double? GetValue(List<string> values, string valueTag, string validationTag, MonitorSample sample, Func<double, double> additionalTreatment = null)
         {
             double? value = null;
 
             int value_idx;
             // Starts at 1 so the flag checks below have an index even before a lookup; they run
-            // only when headerVal is set, and then the lookup has already assigned it.
+            // only when validationTag is set, and then the lookup has already assigned it.
             int validator_idx = 1;
 
             //must have value
-            if (HeaderIndexes.TryGetValue(headerValue, out value_idx) && values[value_idx] != "INIT")
+            if (HeaderIndexes.TryGetValue(valueTag, out value_idx) && values[value_idx] != InitValue)
             { 
                 //no validation tag, or validation tag exists and its value is not 0
-                if (headerVal == null || (HeaderIndexes.TryGetValue(headerVal, out validator_idx) && values[validator_idx] != "0"))
+                if (validationTag == null || (HeaderIndexes.TryGetValue(validationTag, out validator_idx) && values[validator_idx] != "0"))
                 {
                     //sample under calibration start - LDL
-                    if(headerVal != null && values[validator_idx] == "2")
+                    if(validationTag != null && values[validator_idx] == "2")
                     {
                         value = 0;
-                        sample.Comments += headerValue + " (LDL)" + Environment.NewLine;
+                        sample.Comments += valueTag + " (LDL)" + Environment.NewLine;
                     }
                     else
                     {
                         //sample over calibration end - TOR - Compute anyway but report the value as abnormal
-                        if (headerVal != null && values[validator_idx] == "3")
+                        if (validationTag != null && values[validator_idx] == "3")
                         {
-                            sample.Comments += headerValue + " (TOR)" + Environment.NewLine;
+                            sample.Comments += valueTag + " (TOR)" + Environment.NewLine;
                         }
 
                         // Invariant culture so a '.' decimal is read the same on any server
