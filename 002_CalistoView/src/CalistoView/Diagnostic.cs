@@ -149,7 +149,7 @@ namespace CalistoView {
             int coLimit = 350;
             int c2h2Limit = 35;
             int c2h4Limit = 50;
-            int c2h6_Limit = 65;
+            int c2h6Limit = 65;
 
             // Null concentrations compare false, so a missing gas counts as not exceeded.
             bool isMainGasLimitExceeded = ((h2 > (2 * h2Limit))
@@ -157,8 +157,8 @@ namespace CalistoView {
                 || (c2h2 > (2 * c2h2Limit))
                 || (c2h4 > (2 * c2h4Limit)));
 
-            bool isSecnGasLimitExceeded = ((co > coLimit)
-                || (c2h6 > c2h6_Limit));
+            bool isSecondaryGasLimitExceeded = ((co > coLimit)
+                || (c2h6 > c2h6Limit));
 
             bool isG1Exceeded = ((h2 > h2Limit)
                 || (ch4 > ch4Limit));
@@ -170,12 +170,12 @@ namespace CalistoView {
                 || (ch4 > ch4Limit));
 
             bool isSeriousG1G2Exceeded = ((c2h2 > c2h2Limit)
-                || (c2h6 > c2h6_Limit));
+                || (c2h6 > c2h6Limit));
 
             // Ratios are only interpreted when a main gas exceeds twice its limit, a secondary gas
             // exceeds its limit, and all four group flags hold. Otherwise the result is
             // NormalOperation or DoernenburgAnalysisNotApplicable.
-            if (isMainGasLimitExceeded && isSecnGasLimitExceeded) {
+            if (isMainGasLimitExceeded && isSecondaryGasLimitExceeded) {
                 if (isG1Exceeded && isG2Exceeded && isSeriousG1Exceeded && isSeriousG1G2Exceeded) {
                     // These ratio patterns are tested in order. A ratio sitting exactly on 0.75,
                     // 0.3 or 0.4 satisfies none of the strict bounds and gives

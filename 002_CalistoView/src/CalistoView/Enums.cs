@@ -106,7 +106,7 @@ namespace CalistoView
         /// </summary>
         ThermalFaultTemperatureLess300C,
         /// <summary>
-        /// THERMAL FAULT 300 C â‰¤ TEMPERATURE â‰¤ 700 C
+        /// THERMAL FAULT 300 C ≤ TEMPERATURE ≤ 700 C
         /// </summary>
         ThermalFaultTemperatureRange300To700C,
         /// <summary>

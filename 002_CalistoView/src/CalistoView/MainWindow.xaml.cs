@@ -63,7 +63,7 @@ namespace CalistoView
         private string resourceDir;
         private string ip;
         string calistoUsername;
-        string calistoPassord;
+        string calistoPassword;
         private int port;
         private int connType;
         private bool cancelByApply = false;
@@ -72,7 +72,7 @@ namespace CalistoView
         ObservableCollection<Sample> samples = new ObservableCollection<Sample>();
         Diagnostic diagnosticTool = new Diagnostic();
 
-        private bool isLecacyCalisto = true;
+        private bool isLegacyCalisto = true;
         bool disableEvents = false;
         bool failedConn = false;
 
@@ -331,13 +331,13 @@ namespace CalistoView
             try
             {
                 // Connection to Calisto
-                if (isLecacyCalisto)
+                if (isLegacyCalisto)
                 {
                     calisto = new Monitors.CalistoLegacyMonitor(ip, port, connType, true);
                 }
                 else
                 {
-                    calisto = new Monitors.CalistoR9Monitor(ip, calistoUsername, calistoPassord);
+                    calisto = new Monitors.CalistoR9Monitor(ip, calistoUsername, calistoPassword);
                     // The newer monitor type ignores the port field, so 443 is stored for the
                     // messages that show the port.
                     port = 443;
@@ -456,9 +456,9 @@ namespace CalistoView
 
             if (!string.IsNullOrWhiteSpace(ip1.Text) && !string.IsNullOrWhiteSpace(ip2.Text) && !string.IsNullOrWhiteSpace(ip3.Text) && !string.IsNullOrWhiteSpace(ip4.Text))
             {
-                if ((isLecacyCalisto && !string.IsNullOrWhiteSpace(calistoPort.Text)) || (!isLecacyCalisto && !string.IsNullOrWhiteSpace(tbUserName.Text) && !string.IsNullOrWhiteSpace(tbPassword.Password)))
+                if ((isLegacyCalisto && !string.IsNullOrWhiteSpace(calistoPort.Text)) || (!isLegacyCalisto && !string.IsNullOrWhiteSpace(tbUserName.Text) && !string.IsNullOrWhiteSpace(tbPassword.Password)))
                 {
-                    if (isLecacyCalisto)
+                    if (isLegacyCalisto)
                     {
                         connType = connectionType.SelectedIndex;
 
@@ -470,7 +470,7 @@ namespace CalistoView
                     else
                     {
                         calistoUsername = tbUserName.Text;
-                        calistoPassord = tbPassword.Password;
+                        calistoPassword = tbPassword.Password;
                     }
 
                     if (int.TryParse(ip1.Text, out int p1) &&
@@ -796,7 +796,7 @@ namespace CalistoView
                         {
                             // For the newer monitor type, a failed read with no result means no
                             // more samples, so the loop ends at once instead of retrying.
-                            if (res == null && !isLecacyCalisto)
+                            if (res == null && !isLegacyCalisto)
                             {
                                 notifRow.Dispatcher.BeginInvoke(new Action(() => ShowMessageNotification("", false, null, false)));
                                 exit = true;
@@ -955,20 +955,20 @@ namespace CalistoView
             gridView.Columns[16].Header = GetString(gridView.Columns[16].HeaderStringFormat, gridView.Columns[16].HeaderStringFormat);
             gridView.Columns[17].Header = GetString(gridView.Columns[17].HeaderStringFormat, gridView.Columns[17].HeaderStringFormat);
 
-            GridView gridView4 = (GridView)diagView.View;
-            gridView4.Columns[0].Header = GetString(gridView4.Columns[0].HeaderStringFormat, gridView4.Columns[0].HeaderStringFormat);
-            gridView4.Columns[1].Header = GetString(gridView4.Columns[1].HeaderStringFormat, gridView4.Columns[1].HeaderStringFormat);
-            gridView4.Columns[2].Header = GetString(gridView4.Columns[2].HeaderStringFormat, gridView4.Columns[2].HeaderStringFormat);
-            gridView4.Columns[3].Header = GetString(gridView4.Columns[3].HeaderStringFormat, gridView4.Columns[3].HeaderStringFormat);
-            gridView4.Columns[4].Header = GetString(gridView4.Columns[4].HeaderStringFormat, gridView4.Columns[4].HeaderStringFormat);
-            gridView4.Columns[5].Header = GetString(gridView4.Columns[5].HeaderStringFormat, gridView4.Columns[5].HeaderStringFormat);
-            gridView4.Columns[6].Header = GetString(gridView4.Columns[6].HeaderStringFormat, gridView4.Columns[6].HeaderStringFormat);
-            gridView4.Columns[7].Header = GetString(gridView4.Columns[7].HeaderStringFormat, gridView4.Columns[7].HeaderStringFormat);
-            gridView4.Columns[8].Header = GetString(gridView4.Columns[8].HeaderStringFormat, gridView4.Columns[8].HeaderStringFormat);
-            gridView4.Columns[9].Header = GetString(gridView4.Columns[9].HeaderStringFormat, gridView4.Columns[9].HeaderStringFormat);
-            gridView4.Columns[10].Header = GetString(gridView4.Columns[10].HeaderStringFormat, gridView4.Columns[10].HeaderStringFormat);
-            gridView4.Columns[11].Header = GetString(gridView4.Columns[11].HeaderStringFormat, gridView4.Columns[11].HeaderStringFormat);
-            gridView4.Columns[12].Header = GetString(gridView4.Columns[12].HeaderStringFormat, gridView4.Columns[12].HeaderStringFormat);
+            GridView diagGridView = (GridView)diagView.View;
+            diagGridView.Columns[0].Header = GetString(diagGridView.Columns[0].HeaderStringFormat, diagGridView.Columns[0].HeaderStringFormat);
+            diagGridView.Columns[1].Header = GetString(diagGridView.Columns[1].HeaderStringFormat, diagGridView.Columns[1].HeaderStringFormat);
+            diagGridView.Columns[2].Header = GetString(diagGridView.Columns[2].HeaderStringFormat, diagGridView.Columns[2].HeaderStringFormat);
+            diagGridView.Columns[3].Header = GetString(diagGridView.Columns[3].HeaderStringFormat, diagGridView.Columns[3].HeaderStringFormat);
+            diagGridView.Columns[4].Header = GetString(diagGridView.Columns[4].HeaderStringFormat, diagGridView.Columns[4].HeaderStringFormat);
+            diagGridView.Columns[5].Header = GetString(diagGridView.Columns[5].HeaderStringFormat, diagGridView.Columns[5].HeaderStringFormat);
+            diagGridView.Columns[6].Header = GetString(diagGridView.Columns[6].HeaderStringFormat, diagGridView.Columns[6].HeaderStringFormat);
+            diagGridView.Columns[7].Header = GetString(diagGridView.Columns[7].HeaderStringFormat, diagGridView.Columns[7].HeaderStringFormat);
+            diagGridView.Columns[8].Header = GetString(diagGridView.Columns[8].HeaderStringFormat, diagGridView.Columns[8].HeaderStringFormat);
+            diagGridView.Columns[9].Header = GetString(diagGridView.Columns[9].HeaderStringFormat, diagGridView.Columns[9].HeaderStringFormat);
+            diagGridView.Columns[10].Header = GetString(diagGridView.Columns[10].HeaderStringFormat, diagGridView.Columns[10].HeaderStringFormat);
+            diagGridView.Columns[11].Header = GetString(diagGridView.Columns[11].HeaderStringFormat, diagGridView.Columns[11].HeaderStringFormat);
+            diagGridView.Columns[12].Header = GetString(diagGridView.Columns[12].HeaderStringFormat, diagGridView.Columns[12].HeaderStringFormat);
 
             cbH2.Content = GetString("H2", "H2");
             cbCH4.Content = GetString("CH4", "CH4");
@@ -1297,13 +1297,13 @@ namespace CalistoView
                 var co = sample.CO ?? 0;
                 var co2 = sample.CO2 ?? 0;
 
-                sample.IEEEConditionType = diagnosticTool.GetIEEE57104Condition(h2, ch4, c2h2, c2h4, c2h6, co, co2, sample.CalculatedTDCG ?? 0, out string concentarionStr);
-                sample.IEEEConditionGases = concentarionStr;
-                if (concentarionStr != null)
+                sample.IEEEConditionType = diagnosticTool.GetIEEE57104Condition(h2, ch4, c2h2, c2h4, c2h6, co, co2, sample.CalculatedTDCG ?? 0, out string conditionGases);
+                sample.IEEEConditionGases = conditionGases;
+                if (conditionGases != null)
                 {
                     // The resource text for an IEEE condition may hold a {0} placeholder, which is
                     // filled with the gases that set the condition.
-                    sample.IEEEConditionFault = string.Format(GetString(sample.IEEEConditionType.ToString(), "Missing Resource"), concentarionStr);
+                    sample.IEEEConditionFault = string.Format(GetString(sample.IEEEConditionType.ToString(), "Missing Resource"), conditionGases);
                 }
                 else
                 {
@@ -1409,7 +1409,7 @@ namespace CalistoView
                 spConnType.Visibility = Visibility.Visible;
                 spCalistoPort.Visibility = Visibility.Visible;
 
-                isLecacyCalisto = true;
+                isLegacyCalisto = true;
             }
             else
             {
@@ -1418,7 +1418,7 @@ namespace CalistoView
                 spConnType.Visibility = Visibility.Collapsed;
                 spCalistoPort.Visibility = Visibility.Collapsed;
 
-                isLecacyCalisto = false;
+                isLegacyCalisto = false;
             }
 
         }
