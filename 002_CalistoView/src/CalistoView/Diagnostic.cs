@@ -18,8 +18,7 @@ namespace CalistoView {
             // UnknownRogersRatioFault.
             RogersRatioFaultType faultType;
             if (ch4_h2 == null || c2h2_c2h4 == null || c2h4_c2h6 == null) {
-                faultType = RogersRatioFaultType.NotApplicable;
-                return faultType;
+                return RogersRatioFaultType.NotApplicable;
             }
 
             int c2h2_c2h4Idx, ch4_h2Idx, c2h4_c2h6Idx;
@@ -86,37 +85,36 @@ namespace CalistoView {
         public IEC60599FaultType FindIEC60599FaultType(double? ch4_h2, double? c2h2_c2h4, double? c2h4_c2h6) {
             // Null for any ratio gives NotApplicable. The rules are tested in order and the first
             // match wins, so the earlier specific rules shadow the later catch-alls.
-            IEC60599FaultType faultype;
+            IEC60599FaultType faultType;
             if (ch4_h2 == null || c2h2_c2h4 == null || c2h4_c2h6 == null) {
-                faultype = IEC60599FaultType.NotApplicable;
-                return faultype;
+                return IEC60599FaultType.NotApplicable;
             }
 
             // This rule ignores C2H2/C2H4, so a reading with CH4/H2 0.05 and C2H4/C2H6 0.1 is
             // PartialDischarge whatever its acetylene ratio.
             if (ch4_h2 < 0.1 && c2h4_c2h6 < 0.2) {
-                faultype = IEC60599FaultType.PartialDischarge;
+                faultType = IEC60599FaultType.PartialDischarge;
             } else if (c2h2_c2h4 > 1 && ch4_h2 >= 0.1 && ch4_h2 <= 0.5 && c2h4_c2h6 > 1) {
-                faultype = IEC60599FaultType.DischargeLowEnergy;
+                faultType = IEC60599FaultType.DischargeLowEnergy;
             } else if (c2h2_c2h4 >= 0.6 && c2h2_c2h4 <= 2.5 && ch4_h2 >= 0.1 && ch4_h2 <= 1 && c2h4_c2h6 > 2) {
-                faultype = IEC60599FaultType.DischargeHighEnergy;
+                faultType = IEC60599FaultType.DischargeHighEnergy;
             } else if (ch4_h2 > 1 && c2h4_c2h6 < 1) {
-                faultype = IEC60599FaultType.ThermalFaultTemperatureLess300C;
+                faultType = IEC60599FaultType.ThermalFaultTemperatureLess300C;
             } else if (c2h2_c2h4 < 0.1 && ch4_h2 > 1 && c2h4_c2h6 > 1 && c2h4_c2h6 <= 4) {
-                faultype = IEC60599FaultType.ThermalFaultTemperatureRange300To700C;
+                faultType = IEC60599FaultType.ThermalFaultTemperatureRange300To700C;
             } else if (c2h2_c2h4 < 0.2 && ch4_h2 > 1 && c2h4_c2h6 > 4) {
-                faultype = IEC60599FaultType.ThermalFaultTemperatureOver700C;
+                faultType = IEC60599FaultType.ThermalFaultTemperatureOver700C;
             } else if (ch4_h2 < 0.2) {
-                faultype = IEC60599FaultType.UnknownPartialDischarge;
+                faultType = IEC60599FaultType.UnknownPartialDischarge;
             } else if (c2h2_c2h4 > 0.2) {
-                faultype = IEC60599FaultType.UnknownDischarge;
+                faultType = IEC60599FaultType.UnknownDischarge;
             } else if (c2h2_c2h4 < 0.2) {
-                faultype = IEC60599FaultType.UnknownThermalFault;
+                faultType = IEC60599FaultType.UnknownThermalFault;
             } else {
-                faultype = IEC60599FaultType.UnknownIEC60599Fault;
+                faultType = IEC60599FaultType.UnknownIEC60599Fault;
             }
 
-            return faultype;
+            return faultType;
         }
 
 
@@ -627,7 +625,7 @@ namespace CalistoView {
         /// <param name="gas">The gas to add to the string</param>
         private string FormatConditionGases(string elements, string gas) {
             // Passing null starts the list, so the first gas is added without a leading comma.
-            return elements = elements == null ? gas : elements + "," + gas;
+            return elements == null ? gas : elements + "," + gas;
         }
     }
 }

@@ -305,14 +305,14 @@ namespace CalistoView
         }
         private void OnPortPreview(object sender, TextCompositionEventArgs e)
         {
-            if (!int.TryParse(e.Text, out int port))
+            if (!int.TryParse(e.Text, out _))
             {
                 e.Handled = true;
             }
         }
         private void OnIPPreview(object sender, TextCompositionEventArgs e)
         {
-            if (!int.TryParse(e.Text, out int ip))
+            if (!int.TryParse(e.Text, out _))
             {
                 e.Handled = true;
             }
@@ -873,7 +873,7 @@ namespace CalistoView
                     var cbname = (sender as CheckBox).Name.Remove(0, 2);
 
                     // update
-                    var serie = CalistoDataModel.Series.Cast<IDLineSeries>().First(x => x.SeriesId == cbname);
+                    var serie = CalistoDataModel.Series.First(x => x.SeriesId == cbname);
                     serie.IsVisible = (sender as CheckBox).IsChecked.Value;
 
                     InvalidatePlot();
@@ -1259,24 +1259,24 @@ namespace CalistoView
                     sample.C2H4,
                     sample.C2H6,
                     sample.CO,
-                    sample.H2 > 0 ? sample.CH4 / sample.H2 : ((double?)null),
-                    sample.C2H4 > 0 ? sample.C2H2 / sample.C2H4 : ((double?)null),
-                    sample.CH4 > 0 ? sample.C2H2 / sample.CH4 : ((double?)null),
-                    sample.C2H2 > 0 ? sample.C2H6 / sample.C2H2 : ((double?)null));
+                    sample.H2 > 0 ? sample.CH4 / sample.H2 : null,
+                    sample.C2H4 > 0 ? sample.C2H2 / sample.C2H4 : null,
+                    sample.CH4 > 0 ? sample.C2H2 / sample.CH4 : null,
+                    sample.C2H2 > 0 ? sample.C2H6 / sample.C2H2 : null);
 
                 sample.DoernenburgFault = GetString(sample.DoernenburgFaultType.ToString(), "Missing Resource");
 
                 sample.RogersGasRatiosFaultType = diagnosticTool.FindRogersRatioFaultType(
-                    sample.H2 > 0 ? sample.CH4 / sample.H2 : ((double?)null),
-                    sample.C2H4 > 0 ? sample.C2H2 / sample.C2H4 : ((double?)null),
-                    sample.C2H6 > 0 ? sample.C2H4 / sample.C2H6 : ((double?)null));
+                    sample.H2 > 0 ? sample.CH4 / sample.H2 : null,
+                    sample.C2H4 > 0 ? sample.C2H2 / sample.C2H4 : null,
+                    sample.C2H6 > 0 ? sample.C2H4 / sample.C2H6 : null);
 
                 sample.RogersGasRatiosFault = GetString(sample.RogersGasRatiosFaultType.ToString(), "Missing Resource");
 
                 sample.IEC60599GasRatiosFaultType = diagnosticTool.FindIEC60599FaultType(
-                    sample.H2 > 0 ? sample.CH4 / sample.H2 : ((double?)null),
-                    sample.C2H4 > 0 ? sample.C2H2 / sample.C2H4 : ((double?)null),
-                    sample.C2H6 > 0 ? sample.C2H4 / sample.C2H6 : ((double?)null));
+                    sample.H2 > 0 ? sample.CH4 / sample.H2 : null,
+                    sample.C2H4 > 0 ? sample.C2H2 / sample.C2H4 : null,
+                    sample.C2H6 > 0 ? sample.C2H4 / sample.C2H6 : null);
 
                 sample.IEC60599GasRatiosFault = GetString(sample.IEC60599GasRatiosFaultType.ToString(), "Missing Resource");
 
