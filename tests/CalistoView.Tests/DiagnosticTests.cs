@@ -4,7 +4,7 @@ using Xunit;
 namespace CalistoView.Tests
 {
     /// <summary>
-    /// Job C4: the diagnostic rules, called as MainWindow.CalculateDiagnostic calls them.
+    /// The diagnostic rules, called as MainWindow.CalculateDiagnostic calls them.
     /// </summary>
     public class DiagnosticTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace CalistoView.Tests
 {
     /// <summary>
-    /// Job C8 and the texts of C4: the English language file that CalistoView copies beside itself.
+    /// The English language file that CalistoView copies beside itself.
     /// </summary>
     public class LanguageFileTests
     {

@@ -10,8 +10,7 @@ using Xunit;
 namespace CalistoView.Tests
 {
     /// <summary>
-    /// Jobs C1, C2, C3 and C11: the two monitor types as MainWindow drives them, against the
-    /// device stand-ins.
+    /// The two monitor types as MainWindow drives them, against the device stand-ins.
     /// </summary>
     public class MonitorTests
     {

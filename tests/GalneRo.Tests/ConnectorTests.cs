@@ -8,7 +8,7 @@ using Xunit;
 namespace GalneRo.Tests
 {
     /// <summary>
-    /// Jobs G1 to G6: ValratoConnector with the real ProtocolFactory against the legacy monitor
+    /// ValratoConnector with the real ProtocolFactory against the legacy monitor
     /// stand-in, whose databank holds the eight rows of stubs/ValratoDevice/samples.csv.
     /// </summary>
     public class ConnectorTests : IDisposable

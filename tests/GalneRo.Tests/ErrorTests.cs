@@ -12,7 +12,7 @@ using Xunit;
 namespace GalneRo.Tests
 {
     /// <summary>
-    /// Job G7: failures come back as false; unsupported firmware throws; device error codes map to
+    /// Failures come back as false; unsupported firmware throws; device error codes map to
     /// MonitorError.
     /// </summary>
     public class ErrorTests
