@@ -33,14 +33,7 @@ namespace GalneRo
         {
             this.ignoreclockDrifting = ignoreclockDrifting;
 
-            // A new client is built only when the endpoint or transport changes, or after
-            // Disconnect, so repeated calls to the same device reuse the open connection.
-            if (client == null || client.IP != ip || client.Port != port || client.ConnectionType != connType)
-            {
-                client?.Dispose();
-                client = protoFactory.CreateProtocolClient(ip, port, connType);
-                communicator = null;
-            }
+            UseClient(ip, port, connType);
 
             // While a communicator exists no detection runs again, so a repeated Connect to the
             // open device never refreshes monitorInfo or its time adjustment.
@@ -53,12 +46,7 @@ namespace GalneRo
         /// </summary>
         public bool ConnectDirectly(string ip, int port, int connType, string classType)
         {
-            if (client == null || client.IP != ip || client.Port != port || client.ConnectionType != connType)
-            {
-                client?.Dispose();
-                client = protoFactory.CreateProtocolClient(ip, port, connType);
-                communicator = null;
-            }
+            UseClient(ip, port, connType);
 
             if (communicator == null)
             {
@@ -76,6 +64,11 @@ namespace GalneRo
         }
 
         public MonitorInfo GetMonitorInfo() => monitorInfo;
+
+        /// <summary>
+        /// Without monitor info, as after ConnectDirectly alone, no time adjustment is applied.
+        /// </summary>
+        private System.TimeSpan TimeAdjustment => monitorInfo?.TimeAdjustment ?? System.TimeSpan.Zero;
 
         /// <summary>
         /// Walks backwards: it returns the sample at index - 1, and a null sample with true once
@@ -106,7 +99,7 @@ namespace GalneRo
                     sample.Index = nextIdx;
                     // Device timestamps are shifted by TimeAdjustment to match server time before
                     // the sample is handed back.
-                    sample.SampledDate = sample.SampledDate.Add(monitorInfo?.TimeAdjustment ?? System.TimeSpan.Zero);
+                    sample.SampledDate = sample.SampledDate.Add(TimeAdjustment);
                     return true;
                 }
                 return false;
@@ -132,7 +125,7 @@ namespace GalneRo
                 //ignore 15 minutes of the datasample to make sure we have no overlaping...
                 //however then if data sampled has a different store time its okay, data will not be transmited
                 //may have slight delay up to 15 minutes in the data transmited
-                dt = dt.Subtract(monitorInfo?.TimeAdjustment ?? System.TimeSpan.Zero).AddMinutes(15);
+                dt = dt.Subtract(TimeAdjustment).AddMinutes(15);
 
                 // GetNextIndex uses -2 to mean end of databank; any failure returns false instead.
                 int nextIdx;
@@ -150,7 +143,7 @@ namespace GalneRo
                         if (ignoreCheckEndDatabank || sample.SampledDate > dt)
                         {
                             sample.Index = nextIdx;
-                            sample.SampledDate = sample.SampledDate.Add(monitorInfo?.TimeAdjustment ?? System.TimeSpan.Zero);
+                            sample.SampledDate = sample.SampledDate.Add(TimeAdjustment);
                         }
                         else
                         {
@@ -202,6 +195,21 @@ namespace GalneRo
             }
 
             communicator = null;
+        }
+
+        /// <summary>
+        /// A new client is built only when the endpoint or transport changes, or after Disconnect,
+        /// so repeated calls to the same device reuse the open connection; the replaced client is
+        /// disposed and its communicator dropped.
+        /// </summary>
+        private void UseClient(string ip, int port, int connType)
+        {
+            if (client == null || client.IP != ip || client.Port != port || client.ConnectionType != connType)
+            {
+                client?.Dispose();
+                client = protoFactory.CreateProtocolClient(ip, port, connType);
+                communicator = null;
+            }
         }
 
         /// <summary>
