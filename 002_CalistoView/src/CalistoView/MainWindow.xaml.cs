@@ -995,7 +995,7 @@ namespace CalistoView
             // types, so their texts are set again as CalculateDiagnostic sets them.
             foreach (var sample in samples)
             {
-                if (!(sample.H2 >= 50 || sample.CH4 >= 38 || sample.C2H2 >= 3 || sample.C2H4 >= 38 || sample.C2H6 >= 38 || sample.CO >= 350 || sample.CO2 >= 3500))
+                if (!IsAnyGasLimitReached(sample))
                 {
                     CalculateDiagnostic(sample);
                     continue;
@@ -1238,12 +1238,19 @@ namespace CalistoView
 
             chart.Refresh();
         }
+        /// <summary>
+        /// Limits: H2 50, CH4 38, C2H2 3, C2H4 38, C2H6 38, CO 350, CO2 3500; a missing gas counts
+        /// as below its limit.
+        /// </summary>
+        private static bool IsAnyGasLimitReached(Sample sample)
+        {
+            return sample.H2 >= 50 || sample.CH4 >= 38 || sample.C2H2 >= 3 || sample.C2H4 >= 38 || sample.C2H6 >= 38 || sample.CO >= 350 || sample.CO2 >= 3500;
+        }
         private void CalculateDiagnostic(Sample sample)
         {
-            // Full diagnostics run only when at least one gas reaches its limit (H2 50, CH4 38,
-            // C2H2 3, C2H4 38, C2H6 38, CO 350, CO2 3500). Otherwise every method reports "No
-            // Exceeded Limit" and IEEE Condition 1.
-            if (sample.H2 >= 50 || sample.CH4 >= 38 || sample.C2H2 >= 3 || sample.C2H4 >= 38 || sample.C2H6 >= 38 || sample.CO >= 350 || sample.CO2 >= 3500)
+            // Full diagnostics run only when at least one gas reaches its limit. Otherwise every
+            // method reports "No Exceeded Limit" and IEEE Condition 1.
+            if (IsAnyGasLimitReached(sample))
             {
                 // The key gas method is told whether all five hydrocarbon and hydrogen values are
                 // present.
